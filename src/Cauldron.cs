@@ -99,9 +99,9 @@ namespace REPOAlchemy
 			{
 				if (StatsManager.instance.dictionaryOfDictionaries["ingredients"].ContainsKey(storage[i]))
 				{
-					// Saved counts are capped at 2 when loaded, and the capped value is written
-					// back to the stats store so the two stay in agreement.
-					SetIngredient(storage[i], Math.Min(StatsManager.instance.dictionaryOfDictionaries["ingredients"][storage[i]], 2));
+					// Saved counts are capped at Max Ingredients Transferred when loaded, and the
+					// capped value is written back to the stats store so the two stay in agreement.
+					SetIngredient(storage[i], Math.Min(StatsManager.instance.dictionaryOfDictionaries["ingredients"][storage[i]], Plugin.maxIngredientsTransferred.Value));
 					StatsManager.instance.dictionaryOfDictionaries["ingredients"][storage[i]] = inventory[storage[i]];
 				}
 				// -1 marks an ingredient as infinite. AddIngredient never increments a negative
@@ -229,7 +229,7 @@ namespace REPOAlchemy
 
 		[PunRPC]
 		private void SyncRecipeRPC(int recipeIndex) {
-			activeRecipe = recipes[recipeIndex];
+			activeRecipe = recipeIndex < 0 ? new Recipe() : recipes[recipeIndex];
 			UpdateIcon(activeRecipe);
 		}
 
@@ -614,7 +614,7 @@ namespace REPOAlchemy
 			// clients through SyncScaleRPC.
 			resultObject.transform.localScale = Vector3.one * item2.potScale;
 			if (SemiFunc.IsMultiplayer()) {
-				item2.GetComponent<PhotonView>().RPC("SyncScaleRPC", RpcTarget.Others, new object[] { });
+				item2.GetComponent<PhotonView>().RPC("SyncScaleRPC", RpcTarget.Others, new object[] { resultObject.transform.localScale });
 			}
 			
 			ItemAttributes itemattribute = resultObject.GetComponent<ItemAttributes>();

@@ -115,9 +115,6 @@ namespace REPOAlchemy
             obj.transform.localScale = Vector3.one * obj.GetComponent<Ingredient>().storedScale;
 
             obj.GetComponent<AlchemyItem>().isOnSource = true;
-            // Spawned objects take the crafted value preset, not the value of the original
-            // valuable.
-            obj.GetComponent<ValuableObject>().valuePreset = Plugin.craftedValue;
 
             Rigidbody body = obj.GetComponent<Rigidbody>();
 
@@ -127,6 +124,9 @@ namespace REPOAlchemy
             objectRemovedDuration = 0.0f;
 
             ValuableObject valuable = obj.GetComponent<ValuableObject>();
+            // Spawned valuables take the crafted value preset, not the value of the original
+            // valuable. Item ingredients have no ValuableObject.
+            if (valuable != null) valuable.valuePreset = Plugin.craftedValue;
             NotValuableObject nvaluable = obj.GetComponent<NotValuableObject>();
             return obj;
         }
