@@ -231,7 +231,7 @@ namespace REPOAlchemy
 
             foreach (var volume in volumes)
             {
-                bool hasObj = true;
+                bool isEmpty = true;
 
                 // A volume counts as occupied when any physics grab object lies inside a 0.5-unit
                 // cube around it.
@@ -241,21 +241,21 @@ namespace REPOAlchemy
                 {
                     if (collider.GetComponentInParent<PhysGrabObject>() != null)
                     {
-                        hasObj = false;
+                        isEmpty = false;
 
                         break;
                     }
                 }
-                if (hasObj)
+                if (isEmpty)
                 {
                     // The first three spawns walk the shuffled list, so the first picks differ
                     // when enough ingredients are registered. Later picks are random and may
                     // repeat. Example: with 5 ingredients, spawns 0–2 take ings[0..2], and spawn 3
                     // takes any ings[0..4].
                     int index = spawned >= 3 ? UnityEngine.Random.Range(0, Tools.spawnableIngredients.Count) : spawned % ings.Count;
-                    var netObj = Tools.ingredients[ings[index]];
+                    var prefabID = Tools.ingredients[ings[index]];
 
-                    var obj = REPOLib.Modules.NetworkPrefabs.SpawnNetworkPrefab(netObj, volume.transform.position, volume.transform.rotation);
+                    var obj = REPOLib.Modules.NetworkPrefabs.SpawnNetworkPrefab(prefabID, volume.transform.position, volume.transform.rotation);
 
 
                     spawned++;
