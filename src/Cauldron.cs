@@ -609,17 +609,17 @@ namespace REPOAlchemy
 			Transform resultSpawn = transform.Find("ResultSpawn");
 			GameObject resultObject = NetworkPrefabs.SpawnNetworkPrefab(recipe.result, resultSpawn.position, resultSpawn.rotation);
 			print("Crafted "+resultObject.name);
-			AlchemyItem item2 = resultObject.GetComponent<AlchemyItem>();
+			AlchemyItem resultItem = resultObject.GetComponent<AlchemyItem>();
 			// The crafted item spawns at its in-pot scale. The host scale is pushed to other
 			// clients through SyncScaleRPC.
-			resultObject.transform.localScale = Vector3.one * item2.potScale;
+			resultObject.transform.localScale = Vector3.one * resultItem.potScale;
 			if (SemiFunc.IsMultiplayer()) {
-				item2.GetComponent<PhotonView>().RPC("SyncScaleRPC", RpcTarget.Others, new object[] { resultObject.transform.localScale });
+				resultItem.GetComponent<PhotonView>().RPC("SyncScaleRPC", RpcTarget.Others, new object[] { resultObject.transform.localScale });
 			}
 			
 			ItemAttributes itemattribute = resultObject.GetComponent<ItemAttributes>();
-			item2.itemPersisting = itemattribute != null && item2.itemPersistent;
-			if (item2.itemPersisting) StatsManager.instance.ItemPurchase(itemattribute.item.itemAssetName);
+			resultItem.itemPersisting = itemattribute != null && resultItem.itemPersistent;
+			if (resultItem.itemPersisting) StatsManager.instance.ItemPurchase(itemattribute.item.itemAssetName);
 			if (resultObject.GetComponent<ValuableObject>()) resultObject.GetComponent<ValuableObject>().valuePreset = Plugin.craftedValue;
 		}
 
