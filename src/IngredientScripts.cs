@@ -116,8 +116,6 @@ namespace REPOAlchemy
 
             obj.GetComponent<AlchemyItem>().isOnSource = true;
 
-            Rigidbody body = obj.GetComponent<Rigidbody>();
-
 
             // A fresh spawn resets the removal timer that Update counts after an unlock.
             objectRemoved = false;
@@ -127,7 +125,6 @@ namespace REPOAlchemy
             // Spawned valuables take the crafted value preset, not the value of the original
             // valuable. Item ingredients have no ValuableObject.
             if (valuable != null) valuable.valuePreset = Plugin.craftedValue;
-            NotValuableObject nvaluable = obj.GetComponent<NotValuableObject>();
             return obj;
         }
 
@@ -140,8 +137,6 @@ namespace REPOAlchemy
             if (obj == null) return;
             objectRemoved = true;
             obj.GetComponent<AlchemyItem>().isOnSource = false;
-
-            Rigidbody body = obj.GetComponent<Rigidbody>();
 
             obj.transform.parent = null;
             // Runs locally, then goes by RPC to the other clients, so each machine plays the
@@ -255,7 +250,7 @@ namespace REPOAlchemy
                     int index = spawned >= 3 ? UnityEngine.Random.Range(0, Tools.spawnableIngredients.Count) : spawned % ings.Count;
                     var prefabID = Tools.ingredients[ings[index]];
 
-                    var obj = REPOLib.Modules.NetworkPrefabs.SpawnNetworkPrefab(prefabID, volume.transform.position, volume.transform.rotation);
+                    REPOLib.Modules.NetworkPrefabs.SpawnNetworkPrefab(prefabID, volume.transform.position, volume.transform.rotation);
 
 
                     spawned++;

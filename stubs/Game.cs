@@ -64,8 +64,6 @@ public class ValuableObject : MonoBehaviour
 	}
 }
 
-public class NotValuableObject : MonoBehaviour { }
-
 public class ValuableDiscover : MonoBehaviour
 {
 	public static ValuableDiscover instance;
