@@ -230,6 +230,7 @@ namespace REPOAlchemy
 		[PunRPC]
 		private void SyncRecipeRPC(int recipeIndex) {
 			activeRecipe = recipeIndex < 0 ? new Recipe() : recipes[recipeIndex];
+			if (recipeIndex >= 0) SetColor(activeRecipe.color);
 			UpdateIcon(activeRecipe);
 		}
 

@@ -241,7 +241,7 @@ namespace REPOAlchemy
                         break;
                     }
                 }
-                if (isEmpty)
+                if (isEmpty && spawned < toSpawn)
                 {
                     // The first three spawns walk the shuffled list, so the first picks differ
                     // when enough ingredients are registered. Later picks are random and may
